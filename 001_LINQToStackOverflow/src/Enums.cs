@@ -102,6 +102,15 @@ namespace LINQToStackOverflow
     }
 
     /// <summary>
+    /// The kind of post a reputation change is on, named as the API's post_type words.
+    /// </summary>
+    public enum PostType
+    {
+        question,
+        answer
+    }
+
+    /// <summary>
     /// The lowercase member names are part of the type's public surface. Renaming one changes its
     /// ToString and Enum.Parse text. anonymous is 0 and the default.
     /// </summary>
