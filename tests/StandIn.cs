@@ -38,6 +38,16 @@ namespace Tests
             return port;
         }
 
+        /// <summary>
+        /// Points the application data folder (under Mono) at a new empty folder.
+        /// </summary>
+        public static void NewAppData()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+        }
+
         public void Dispose()
         {
             _server.Stop();

@@ -105,10 +105,9 @@ namespace StackWatcher
                 {
                     try
                     {
-                        // When DoWork failed, e.Result is null and the Count below throws; that
-                        // exception ends up in the catch and is reported a second time.
+                        // When DoWork failed, e.Result is null: that error is already reported.
                         var notifications = (List<NotificationItem>)e.Result;
-                        if (notifications.Count > 0)
+                        if (notifications != null && notifications.Count > 0)
                         {
                             // Moved forward only when something arrived, so an empty poll asks
                             // again from the same date and nothing between polls is lost.
@@ -201,7 +200,7 @@ namespace StackWatcher
             // and discarded.
             var timelineEvents = ctx.UserTimeline.Where(t => t.UserID == accountId && t.FromDate == lastPollDate).ToList();
 
-            var notifications = timelineEvents.Where(b => b.TimelineType == TimelineType.badge).Select(b => new NotificationItem().CreateNotificationItem(b)).ToList();
+            var notifications = timelineEvents.Where(b => b.TimelineType == TimelineType.Badge).Select(b => new NotificationItem().CreateNotificationItem(b)).ToList();
 
             // Badge lists are loaded only when a badge arrived, so polls with no badges make no
             // badge request.
@@ -226,7 +225,7 @@ namespace StackWatcher
             var accountId = account.UserID;
             // Favourite questions sorted by activity since lastPollDate, so an edit or answer on
             // any favourite counts as a change.
-            var favoritesQuestions = ctx.Questions.Where(f => f.OwnerID == accountId && f.Favorite == true && f.SortBy == DerivedSort.Activity && f.Min == lastPollDate).ToList();
+            var favoritesQuestions = ctx.Questions.Where(f => f.OwnerID == accountId && f.Favorite == true && f.SortBy == QuestionSortType.Activity && f.Min == lastPollDate).ToList();
             var notifications = favoritesQuestions.Select(f => new NotificationItem().CreateNotificationItem(f)).ToList();
             
 
@@ -362,7 +361,7 @@ namespace StackWatcher
 
             switch (timeline.TimelineType)
             {
-                case TimelineType.badge:
+                case TimelineType.Badge:
                     ni.NotificationType = global::StackWatcher.NotificationType.BadgeAwarded;
                     ni.NotificationTitle = timeline.Description;
                     ni.NotificationDate = timeline.CreateDate;
@@ -477,10 +476,8 @@ namespace StackWatcher
                 if (value != _notificationTitle)
                 {
                     _notificationTitle = value;
-                    // Raises the change under the name "QuestionTitle", so a binding to
-                    // NotificationTitle is not refreshed by it.
                     if (PropertyChanged != null)
-                        PropertyChanged(this, new PropertyChangedEventArgs("QuestionTitle"));
+                        PropertyChanged(this, new PropertyChangedEventArgs("NotificationTitle"));
                 }
             }
         }
@@ -517,6 +514,8 @@ namespace StackWatcher
         #endregion
         #region INotifyPropertyChanged Members
 
+        // Bound items have WPF's listeners here, which must not be saved with the log.
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
         #endregion
     }

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Xml.Serialization;
 using System.Windows.Input;
 using LINQToStackOverflow;
@@ -71,15 +71,20 @@ namespace StackWatcher
                     // 5 minutes selects index 4. Only the Minutes component is read, so a stored
                     // interval of an hour or more maps outside the list.
                     cmbPollFrequency.SelectedIndex = _stackWatcherConfig.PollingFrequency.Minutes - 1;
+                    txtPopupDelay.Text = _stackWatcherConfig.PopupDelay.TotalSeconds.ToString();
                     if (_stackWatcherConfig.UseProxy)
                     {
                         this.LoadSESites();
                     }
-                    StartRequestor();
+                    // A config saved with the site list alone has no accounts to poll yet.
+                    if (_stackWatcherConfig.AssociatedAccounts != null && _stackWatcherConfig.AssociatedAccounts.Count > 0)
+                        StartRequestor();
                 }
                 // Both paths end hidden with only the tray icon showing; the window reappears on a
-                // tray double-click.
+                // tray double-click. The icon is made here, as a window that is never shown is
+                // never loaded.
                 this.Visibility = Visibility.Hidden;
+                tb.ForceCreate(false);
                 tb.Visibility = Visibility.Visible;
             }
             catch (Exception ex)
@@ -119,6 +124,9 @@ namespace StackWatcher
         {
             try
             {
+                // Each Save starts a new requestor; the previous one stops polling.
+                if (_requestor != null)
+                    _requestor.Dispose();
                 _requestor = new SENotificationRequestor(_stackWatcherConfig);
                 _requestor.NotificationsReceived += new SENotificationRequestor.NotificationsRecievedHandler(_requestor_NotificationsReceived);
                 _requestor.NotificationRequestorError += new SENotificationRequestor.NotificationRequestorErrorHandler(_requestor_NotificationRequestorError);
@@ -366,7 +374,7 @@ namespace StackWatcher
                     {
                         UserAccount newUser = new UserAccount().CreateUserAccount((User)lstUserSearch.SelectedItem);
                         newUser.UserSite = (Site)cmbSites.SelectedItem;
-                        lstAssociatedAccounts.Items.Add(newUser);
+                        lstAssociatedAccounts.ItemsSource = new List<UserAccount>() { newUser };
                     }
                     else
                     {
@@ -437,8 +445,6 @@ namespace StackWatcher
                     _stackWatcherConfig.PrimarySite = (Site)cmbSites.SelectedItem;
                 }
 
-                // Only a list bound through ItemsSource is saved; the single account added
-                // straight to Items for a new user leaves ItemsSource null and is not copied.
                 if (lstAssociatedAccounts.ItemsSource != null)
                 {
                     List<UserAccount> associatedAccounts = (List<UserAccount>)lstAssociatedAccounts.ItemsSource;

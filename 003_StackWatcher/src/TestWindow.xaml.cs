@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Windows.Navigation;
 using System.Windows.Input;
 using LINQToStackOverflow;
@@ -173,7 +173,7 @@ namespace StackWatcher
             List<Question> bb = (from f in soc.Questions
                                  where f.OwnerID == userID
                                  && f.Favorite == true
-                                 && f.SortBy == Question.SortType.LastModifiedDate
+                                 && f.SortBy == QuestionSortType.Activity
                                  && f.Min == lastPollDate
                                  select f).ToList();
 
