@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using Telerik.Windows.Controls;
 using StackedDeck.Properties;
 using LINQToStackOverflow;
 using System.Windows.Threading;
@@ -99,7 +98,7 @@ namespace StackedDeck
                         StackOverflowContext context = new StackOverflowContext(_config.APIKey, column.RequestSite);
                         // Only the first 100 tags in name order are fetched, so later tags never
                         // appear in the list.
-                        var tags = context.Tags.Where(t => t.SortBy == TagsFilters.Name_Asc && t.PageSize == 100).ToList().Select(t => t.Name).ToList();
+                        var tags = context.Tags.Where(t => t.SortBy == TagSortType.Name && t.PageSize == 100).ToList().Select(t => t.Name).ToList();
                         _tagDictionary.Add(column.RequestSite, tags);
                     }
                     // Every column on a site shares the same cached list instance.
@@ -118,7 +117,7 @@ namespace StackedDeck
                 AddColumn(null, (Site)cmbSites.SelectedItem);
             else
             {
-                MessageWindow window = new MessageWindow();
+                ErrorWindow window = new ErrorWindow();
                 window.ShowMessage("Please select a site.");
             }
         }
@@ -300,6 +299,8 @@ namespace StackedDeck
             {
                 ConfigWindow window = new ConfigWindow();
                 window.ShowDialog();
+                // The dialog saved its own copy; a later save of the columns must not undo it.
+                _config = SDConfig.LoadConfiguration();
             }
             catch (Exception ex)
             {
