@@ -36,7 +36,7 @@ namespace LINQToStackOverflow
 
         public static DateTime Date(IDictionary<string, object> json, string key)
         {
-            return Epoch.AddSeconds(Int(json, key)).ToLocalTime();
+            return Epoch.AddSeconds(long.Parse(Str(json, key) ?? "0")).ToLocalTime();
         }
 
         public static long UnixTime(DateTime date)
