@@ -17,8 +17,8 @@ namespace StackedDeck
         }
 
         /// <summary>
-        /// Not wired in the markup, which uses MouseDown on each link instead; opens whatever URI
-        /// the link carries.
+        /// Not wired in the markup, which uses PreviewMouseDown on each link instead (a Hyperlink
+        /// handles the left button before its MouseDown); opens whatever URI the link carries.
         /// </summary>
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
