@@ -65,19 +65,29 @@ namespace Tests
                 + " 'user_timelines': [{'user_id': 7, 'timeline_type': 'badge', 'description': 'Great Answer', 'detail': 'scored 100', 'creation_date': SOON}]}]}")
                 .Replace('\'', '"').Replace("SOON", soon.ToString()));
             List<NotificationItem> received = null;
+            int polls = 0;
             ManualResetEvent done = new ManualResetEvent(false);
+            System.Diagnostics.Stopwatch watch = new System.Diagnostics.Stopwatch();
 
             using (StandIn api = new StandIn(data))
             {
                 Site site = new Site() { Name = "Stack Overflow", Site_Url = "http://stackoverflow.com", Api_Endpoint = api.Root + "/so" };
-                SWConfig config = new SWConfig() { AssociatedAccounts = new List<UserAccount>() { Account(site, 7) } };
+                SWConfig config = new SWConfig() { PollingFrequency = new TimeSpan(0, 0, 2), AssociatedAccounts = new List<UserAccount>() { Account(site, 7) } };
                 using (SENotificationRequestor requestor = new SENotificationRequestor(config))
                 {
-                    requestor.NotificationsReceived += e => { received = e.Notifications; done.Set(); };
+                    requestor.NotificationsReceived += e =>
+                    {
+                        received = received ?? e.Notifications;
+                        if (Interlocked.Increment(ref polls) == 3) { watch.Stop(); done.Set(); }
+                    };
+                    watch.Start();
                     requestor.StartPolling();
                     Assert.True(done.WaitOne(20000));
                 }
             }
+
+            // The first poll runs at once, the next two on the 2-second timer.
+            Assert.InRange(watch.Elapsed.TotalSeconds, 3.5, 20);
 
             Assert.Equal(new[] { NotificationType.QuestionUpvote, NotificationType.FavoriteChange, NotificationType.BadgeAwarded }, received.Select(n => n.NotificationType).ToArray());
             Assert.Equal("Q & A", received[0].NotificationTitle);
@@ -89,7 +99,7 @@ namespace Tests
         public void A_failed_poll_is_reported_once()
         {
             Site missing = new Site() { Api_Endpoint = _fixture.Api.Root + "/missing" };
-            SWConfig config = new SWConfig() { AssociatedAccounts = new List<UserAccount>() { Account(missing, 7) } };
+            SWConfig config = new SWConfig() { PollingFrequency = new TimeSpan(0, 1, 0), AssociatedAccounts = new List<UserAccount>() { Account(missing, 7) } };
             List<Exception> errors = new List<Exception>();
             ManualResetEvent failed = new ManualResetEvent(false);
 

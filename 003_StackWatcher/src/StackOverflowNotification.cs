@@ -10,9 +10,9 @@ using System.Threading;
 namespace StackWatcher
 {
     /// <summary>
-    /// Polls every linked account once a minute on a BackgroundWorker and raises
-    /// NotificationsReceived with the combined results, or NotificationRequestorError when a poll
-    /// throws.
+    /// Polls every linked account at the configuration's PollingFrequency on a BackgroundWorker and
+    /// raises NotificationsReceived with the combined results, or NotificationRequestorError when a
+    /// poll throws.
     /// </summary>
     public class SENotificationRequestor : IDisposable
     {
@@ -47,10 +47,6 @@ namespace StackWatcher
         /// </summary>
         private DateTime _lastPolldate = DateTime.Now;
         private SWConfig _config;
-        /// <summary>
-        /// One minute; also sets the timer period in StartPolling.
-        /// </summary>
-        private static TimeSpan _pollingInterval = new TimeSpan(0,1,0);
         /// <summary>
         /// Badge lists cached per site, so each site's badges are fetched at most once for the
         /// requestor's lifetime.
@@ -128,13 +124,13 @@ namespace StackWatcher
         }
 
         /// <summary>
-        /// Runs one poll at once instead of waiting a full minute for the first tick.
+        /// Runs one poll at once instead of waiting a full PollingFrequency for the first tick.
         /// </summary>
         public void StartPolling()
         {
             // Creates a new timer each time; a second call without StopPolling leaves the first
             // timer running.
-            _timer = new System.Timers.Timer(_pollingInterval.TotalMilliseconds);
+            _timer = new System.Timers.Timer(_config.PollingFrequency.TotalMilliseconds);
             _timer.Elapsed += _timer_Elapsed;
             _timer.Start();
             _pollWorker.RunWorkerAsync();
