@@ -93,16 +93,24 @@ namespace StackedDeck
             {
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    if (!_tagDictionary.ContainsKey(column.RequestSite))
+                    try
                     {
-                        StackOverflowContext context = new StackOverflowContext(_config.APIKey, column.RequestSite);
-                        // Only the first 100 tags in name order are fetched, so later tags never
-                        // appear in the list.
-                        var tags = context.Tags.Where(t => t.SortBy == TagSortType.Name && t.PageSize == 100).ToList().Select(t => t.Name).ToList();
-                        _tagDictionary.Add(column.RequestSite, tags);
+                        if (!_tagDictionary.ContainsKey(column.RequestSite))
+                        {
+                            StackOverflowContext context = new StackOverflowContext(_config.APIKey, column.RequestSite);
+                            // Only the first 100 tags in name order are fetched, so later tags never
+                            // appear in the list.
+                            var tags = context.Tags.Where(t => t.SortBy == TagSortType.Name && t.PageSize == 100).ToList().Select(t => t.Name).ToList();
+                            _tagDictionary.Add(column.RequestSite, tags);
+                        }
+                        // Every column on a site shares the same cached list instance.
+                        column.TagList = _tagDictionary[column.RequestSite];
                     }
-                    // Every column on a site shares the same cached list instance.
-                    column.TagList = _tagDictionary[column.RequestSite];
+                    catch (Exception ex)
+                    {
+                        ErrorWindow window = new ErrorWindow();
+                        window.ShowErrorDialog(ex);
+                    }
                 }));
 
                 return;
@@ -201,7 +209,8 @@ namespace StackedDeck
                         foreach (String tag in _config.Tags[key])
                         {
                             QuestionColumn column = AddColumn(tag, key);
-                            column.StartRequestor();
+                            if (column != null)
+                                column.StartRequestor();
                         }
                     }
                 }
@@ -226,7 +235,7 @@ namespace StackedDeck
                 ColumnPanel.Children.Remove(column);
 
                 MessageBoxResult result = MessageBox.Show(this, "Do you want this column to reappear on restart?", "Remove Column", MessageBoxButton.YesNo);
-                if (result == MessageBoxResult.No && _config != null && _config.Tags != null)
+                if (result == MessageBoxResult.No && _config != null && _config.Tags != null && _config.Tags.ContainsKey(column.RequestSite))
                 {
                     // Remove takes out only the first matching tag, so a duplicate column keeps
                     // one saved copy.
