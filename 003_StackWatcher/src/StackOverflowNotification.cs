@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Linq;
 using LINQToStackOverflow;
@@ -46,12 +47,16 @@ namespace StackWatcher
         /// was created.
         /// </summary>
         private DateTime _lastPolldate = DateTime.Now;
+        /// <summary>
+        /// When the running poll started, so that what happens while it runs is asked for next.
+        /// </summary>
+        private DateTime _pollStartDate;
         private SWConfig _config;
         /// <summary>
         /// Badge lists cached per site, so each site's badges are fetched at most once for the
-        /// requestor's lifetime.
+        /// requestor's lifetime; a poll and TestRequest may fill it at the same time.
         /// </summary>
-        private Dictionary<Site, List<Badge>> _badgeDictionary = new Dictionary<Site,List<Badge>>();
+        private ConcurrentDictionary<Site, List<Badge>> _badgeDictionary = new ConcurrentDictionary<Site,List<Badge>>();
         private System.Timers.Timer _timer;
 
         public SENotificationRequestor(SWConfig configuration)
@@ -77,6 +82,7 @@ namespace StackWatcher
             {
                 try
                 {
+                    _pollStartDate = DateTime.Now;
                     var notifications = new List<NotificationItem>();
 
                     foreach (var account in _config.AssociatedAccounts)
@@ -105,9 +111,9 @@ namespace StackWatcher
                         var notifications = (List<NotificationItem>)e.Result;
                         if (notifications != null && notifications.Count > 0)
                         {
-                            // Moved forward only when something arrived, so an empty poll asks
-                            // again from the same date and nothing between polls is lost.
-                            _lastPolldate = DateTime.Now;
+                            // Moved forward to this poll's start, and only when something arrived,
+                            // so an empty poll asks again from the same date and nothing is lost.
+                            _lastPolldate = _pollStartDate;
                             OnNotificationsReceived(notifications);
                         }
 
@@ -237,12 +243,11 @@ namespace StackWatcher
 
         private void LoadBadges(Site site, LINQToStackOverflow.StackOverflowContext ctx)
         {
-            // Cache is checked and filled without a lock; that is only sound while a single worker
-            // poll runs at a time.
+            // When two threads load the same site at once, the first list added is kept.
             if (!_badgeDictionary.ContainsKey(site))
             {
                 var badges = ctx.Badges.Select(b => b).ToList();
-                _badgeDictionary.Add(site, badges);
+                _badgeDictionary.TryAdd(site, badges);
             }
         }
 

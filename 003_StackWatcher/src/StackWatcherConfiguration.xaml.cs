@@ -380,6 +380,9 @@ namespace StackWatcher
                     {
                         //the user already has associated accounts, list them
                         List<AssociatedUser> associatedAccounts = GetAssociatedAccounts(associationID);
+                        // Null when the retrieval failed, which has shown its error already.
+                        if (associatedAccounts == null)
+                            return;
 
                         List<UserAccount> userAccounts = associatedAccounts.Select(u => new UserAccount().CreateUserAccount(u)).ToList();
 

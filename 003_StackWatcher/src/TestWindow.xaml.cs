@@ -76,10 +76,7 @@ namespace StackWatcher
                 sites = (from s in LINQToStackOverflow.StackOverflowContext.Sites(client)
                          select s).ToList();
 
-                _stackWatcherConfig = new SWConfig()
-                {
-                    AllSites = sites
-                };
+                _stackWatcherConfig.AllSites = sites;
                 _stackWatcherConfig.SaveConfiguration();
             }
             
@@ -96,12 +93,14 @@ namespace StackWatcher
 
             _bgWorker.DoWork += new DoWorkEventHandler((s1, e1) =>
             {
+                // The queries run on the worker's thread; only the display is marshalled.
+                DateTime pollStartDate = DateTime.Now;
+                List<NotificationItem> aa = GetNotifications(_lastPolldate);
+
+                _lastPolldate = pollStartDate;
+
                 lstNotifications.InvokeIfRequired(() =>
                 {
-                    List<NotificationItem> aa = GetNotifications(_lastPolldate);
-
-                    _lastPolldate = DateTime.Now;
-
                     if (lstNotifications.ItemsSource != null)
                     {
                         lstNotifications.ItemsSource = null;
@@ -163,7 +162,7 @@ namespace StackWatcher
                          select x).First();
             LINQToStackOverflow.StackOverflowContext soc = new StackOverflowContext("YOUR_API_KEY", site, client);
 
-            int userID = int.Parse(txtUserID.Text);
+            int userID = int.Parse(txtUserID.Dispatcher.Invoke(() => txtUserID.Text));
 
             List<Reputation> aa = (from r in soc.Reputation
                                    where r.UserID == userID
@@ -267,7 +266,7 @@ namespace StackWatcher
                 NegativeRepChange = int.Parse(txtDownRep.Text),
             };
 
-            lstNotifications.Items.Add(item);
+            lstNotifications.ItemsSource = (lstNotifications.ItemsSource ?? new List<NotificationItem>()).Cast<NotificationItem>().Concat(new[] { item }).ToList();
 
         }
 
@@ -315,10 +314,10 @@ namespace StackWatcher
 
                 if (lstAssociatedAccounts.Items.Count > 0)
                 {
-                    foreach (ListBoxItem listItem in lstAssociatedAccounts.Items)
+                    _stackWatcherConfig.AssociatedAccounts = new List<UserAccount>();
+                    foreach (UserAccount account in lstAssociatedAccounts.Items)
                     {
-                        object obj = lstAssociatedAccounts.ItemContainerGenerator.ItemFromContainer(listItem);
-                        Site site = ((UserAccount)obj).UserSite;
+                        _stackWatcherConfig.AssociatedAccounts.Add(account);
                     }
                 }
 
