@@ -95,7 +95,7 @@ namespace StackWatcher
             {
                 // The queries run on the worker's thread; only the display is marshalled.
                 DateTime pollStartDate = DateTime.Now;
-                List<NotificationItem> aa = GetNotifications(_lastPolldate);
+                List<NotificationItem> notifications = GetNotifications(_lastPolldate);
 
                 _lastPolldate = pollStartDate;
 
@@ -106,18 +106,18 @@ namespace StackWatcher
                         lstNotifications.ItemsSource = null;
                     }
 
-                    if (aa != null && aa.Count > 0)
+                    if (notifications != null && notifications.Count > 0)
                     {   // Show web-like toast notification
                         _popup = new NotificationPopup();
-                        _popup.lstNotifications.ItemsSource = aa;
+                        _popup.lstNotifications.ItemsSource = notifications;
                         tb.ShowCustomBalloon(_popup, System.Windows.Controls.Primitives.PopupAnimation.Fade, 5000);
                     }
 
-                    if (aa != null)
+                    if (notifications != null)
                     {
-                        lstNotifications.ItemsSource = aa.ToList().OrderByDescending(n => n.NotificationDate);
+                        lstNotifications.ItemsSource = notifications.ToList().OrderByDescending(n => n.NotificationDate);
 
-                        foreach (NotificationItem notification in aa)
+                        foreach (NotificationItem notification in notifications)
                         {
                             listBox2.Items.Add(notification);
                         }
@@ -164,47 +164,47 @@ namespace StackWatcher
 
             int userID = int.Parse(txtUserID.Dispatcher.Invoke(() => txtUserID.Text));
 
-            List<Reputation> aa = (from r in soc.Reputation
-                                   where r.UserID == userID
-                                   && r.FromDate == lastPollDate
-                                   select r).ToList();
+            List<Reputation> reps = (from r in soc.Reputation
+                                     where r.UserID == userID
+                                     && r.FromDate == lastPollDate
+                                     select r).ToList();
 
-            List<Question> bb = (from f in soc.Questions
-                                 where f.OwnerID == userID
-                                 && f.Favorite == true
-                                 && f.SortBy == QuestionSortType.Activity
-                                 && f.Min == lastPollDate
-                                 select f).ToList();
+            List<Question> favorites = (from f in soc.Questions
+                                        where f.OwnerID == userID
+                                        && f.Favorite == true
+                                        && f.SortBy == QuestionSortType.Activity
+                                        && f.Min == lastPollDate
+                                        select f).ToList();
 
-            List<UserTimeline> cc = (from t in soc.UserTimeline
-                                     where t.UserID == userID
-                                     && t.FromDate == lastPollDate
-                                     select t).ToList();
+            List<UserTimeline> timelineEvents = (from t in soc.UserTimeline
+                                                 where t.UserID == userID
+                                                 && t.FromDate == lastPollDate
+                                                 select t).ToList();
 
-            List<NotificationItem> rowsRep = new List<NotificationItem>();
+            List<NotificationItem> notifications = new List<NotificationItem>();
 
-            var rowsRepOriginal = from r in aa
-                                  select new NotificationItem().CreateNotificationItem(r);
+            var rowsRep = from r in reps
+                          select new NotificationItem().CreateNotificationItem(r);
 
-            var rowsFav = from f in bb
+            var rowsFav = from f in favorites
                           select new NotificationItem().CreateNotificationItem(f);
 
-            var rowsUTA = from b in cc
-                          where b.TimelineType == TimelineType.Badge
-                          select new NotificationItem().CreateNotificationItem(b);
+            var rowsBadge = from b in timelineEvents
+                            where b.TimelineType == TimelineType.Badge
+                            select new NotificationItem().CreateNotificationItem(b);
 
-            rowsRep.AddRange(rowsRepOriginal);
-            rowsRep.AddRange(rowsFav);
-            rowsRep.AddRange(rowsUTA);
+            notifications.AddRange(rowsRep);
+            notifications.AddRange(rowsFav);
+            notifications.AddRange(rowsBadge);
 
-            rowsRep.ForEach(n =>
+            notifications.ForEach(n =>
             {
                 n.Site = site;
             });
 
-            if (rowsRep.Count > 0)
+            if (notifications.Count > 0)
             {
-                return rowsRep;
+                return notifications;
             }
 
             return null;
@@ -339,8 +339,8 @@ namespace StackWatcher
                 return;
             }
 
-            var assocationID = selectedUser.AssociationID;
-            if (assocationID != Guid.Empty)
+            var associationID = selectedUser.AssociationID;
+            if (associationID != Guid.Empty)
             {
             }
         }
