@@ -73,8 +73,8 @@ namespace LINQToStackOverflow
 
         public TResult Execute<TResult>(Expression expression)
         {
-            Expression local = Visit(expression);
-            return Expression.Lambda<Func<TResult>>(Expression.Convert(local, typeof(TResult))).Compile()();
+            Expression visited = Visit(expression);
+            return Expression.Lambda<Func<TResult>>(Expression.Convert(visited, typeof(TResult))).Compile()();
         }
 
         public object Execute(Expression expression)

@@ -22,8 +22,8 @@ namespace StackWatcher
         {
             // The sender is cast to Hyperlink, so this handler is only valid when it is wired to a
             // Hyperlink's RequestNavigate event.
-            var url = (Hyperlink)sender;
-            string uri = url.NavigateUri.ToString();
+            var link = (Hyperlink)sender;
+            string uri = link.NavigateUri.ToString();
             DefaultBrowser.Open(uri);
             // Marking the event handled stops WPF from also navigating on its own after the
             // browser has been started.

@@ -175,10 +175,10 @@ namespace StackWatcher
         {
             try
             {
-                NotificationPopup _popup = new NotificationPopup();
-                _popup.lstNotifications.ItemsSource = e.Notifications;
+                NotificationPopup popup = new NotificationPopup();
+                popup.lstNotifications.ItemsSource = e.Notifications;
                 // PopupDelay is a TimeSpan, so 5 seconds becomes a 5000 ms balloon timeout.
-                tb.ShowCustomBalloon(_popup, System.Windows.Controls.Primitives.PopupAnimation.Fade, (int)_stackWatcherConfig.PopupDelay.TotalMilliseconds);
+                tb.ShowCustomBalloon(popup, System.Windows.Controls.Primitives.PopupAnimation.Fade, (int)_stackWatcherConfig.PopupDelay.TotalMilliseconds);
                 // Entries are only recorded while logging is checked; _log exists once the
                 // checkbox has been checked at least once.
                 if (_loggingEnabled)
@@ -285,14 +285,14 @@ namespace StackWatcher
             try
             {
                 UserAccount account = (UserAccount)lstAssociatedAccounts.SelectedItem;
-                NotificationPopup _popup = new NotificationPopup();
+                NotificationPopup popup = new NotificationPopup();
                 // The test uses a fresh requestor and a fixed start date far in the past so that
                 // past activity for the selected account is returned.
                 SENotificationRequestor SENR = new SENotificationRequestor(_stackWatcherConfig);
                 DateTime lastRequest = DateTime.Parse("10/1/2008");
                 List<NotificationItem> requestResponse = SENR.TestRequest(account, lastRequest);
-                _popup.lstNotifications.ItemsSource = requestResponse;
-                tb.ShowCustomBalloon(_popup, System.Windows.Controls.Primitives.PopupAnimation.Fade, (int)_stackWatcherConfig.PopupDelay.TotalMilliseconds);
+                popup.lstNotifications.ItemsSource = requestResponse;
+                tb.ShowCustomBalloon(popup, System.Windows.Controls.Primitives.PopupAnimation.Fade, (int)_stackWatcherConfig.PopupDelay.TotalMilliseconds);
                 if (_loggingEnabled)
                     _log.LogEntries.Add(new LogEntry(requestResponse));
             }

@@ -12,8 +12,8 @@ namespace StackWatcher
             // The log path depends on the current working directory, not the application data
             // folder, so its location changes with how the program is started.
             string path = Directory.GetCurrentDirectory() + @"\stackwatcher.log";
-            Serializer<StackWatcherLog> serilizer = new Serializer<StackWatcherLog>();
-            serilizer.SerializeObject(path, this);
+            Serializer<StackWatcherLog> serializer = new Serializer<StackWatcherLog>();
+            serializer.SerializeObject(path, this);
         }
 
         /// <summary>

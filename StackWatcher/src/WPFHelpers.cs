@@ -15,7 +15,7 @@ namespace StackWatcher
                 where T : DependencyObject
         {
             //get parent item
-            DependencyObject parentObject = child.GetParentObject();;
+            DependencyObject parentObject = child.GetParentObject();
 
             //we've reached the end of the tree
             if (parentObject == null) 

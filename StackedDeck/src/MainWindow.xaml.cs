@@ -290,11 +290,10 @@ namespace StackedDeck
         /// </summary>
         private void btnMaximize_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Window mw = this;
-            mw.Height = SystemParameters.MaximizedPrimaryScreenHeight;
-            mw.Width = SystemParameters.MaximizedPrimaryScreenWidth;
-            mw.Top = 0;
-            mw.Left = 0;
+            Height = SystemParameters.MaximizedPrimaryScreenHeight;
+            Width = SystemParameters.MaximizedPrimaryScreenWidth;
+            Top = 0;
+            Left = 0;
         }
 
         private void btnMinimize_MouseDown(object sender, MouseButtonEventArgs e)
